@@ -31,7 +31,7 @@ namespace MeterReader
         protected bool _hasPassiveMode = false;
         private bool _readFromDataLogger = false;
         private string meterPort = "";
-        protected string _assemblyPath = "";
+        protected string _assemblyPath = typeof(Meter).Assembly.Location;
 
         /// <summary>
         /// -1 means the count is not known. It is set only after a successful search whose answer
@@ -923,7 +923,6 @@ namespace MeterReader
             serialPort.Handshake = Handshake.None;
             serialPort.DtrEnable = false;
             serialPort.RtsEnable = false;
-            serialPort.DiscardNull = false;
             // Code page 28591 (ISO-8859-1) maps bytes 0 to 255 one to one onto characters, so byte
             // values survive being read and written as strings.
             serialPort.Encoding = Encoding.GetEncoding(28591);

@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO.Ports; 
 using System.Threading; 
+using MeterReader.Zendevia;
 
 namespace MeterReader
 {      
@@ -48,6 +49,19 @@ namespace MeterReader
         /// Aktualny port na którym odzywa się miernik
         /// </summary>
         string PortZMiernikiem = "";
+
+        /// <summary>
+        /// Rekordy odczytane przez ostatni odczyt danych
+        /// </summary>
+        List<DaneMiernikTelbetor> odczytaneDane = new List<DaneMiernikTelbetor>();
+
+        /// <summary>
+        /// Rekordy odczytane przez ostatni odczyt danych
+        /// </summary>
+        public List<DaneMiernikTelbetor> OdczytaneDane
+        {
+            get { return odczytaneDane; }
+        }
 
         /// <summary>
         /// With no COM ports portCom stays null, and SearchOnPort and DataReadThread check for that
@@ -99,7 +113,6 @@ namespace MeterReader
                  portCom.DtrEnable = false;
                  portCom.RtsEnable = false;
 
-                portCom.DiscardNull = false;
                 // Code page 28591 maps each byte 0-255 to the char of the same value, so the
                 // Convert.ToByte calls in the parsers get back the raw bytes of binary fields
                 // instead of throwing on values above 127.
@@ -121,7 +134,7 @@ namespace MeterReader
             portCom.Open();
         
         // Wyczyść BUFOR 
-            while (portCom.ReadExisting().Length > 0)
+            while (portCom.BytesToRead > 0 && portCom.ReadExisting().Length > 0)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -211,10 +224,10 @@ namespace MeterReader
                    return ret;
                 }
 
-                string frameType = FrameType(odp);
+                string frameType = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._I, 4000));
                 if (frameType == "") { odp = ""; }
                 if (frameType == "ON" || frameType == "2") // jakiś miernik
-                 frameType = FrameType(odp);
+                 frameType = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._B, 1000));
 
                 // jeśli obudź i zapytaj ponownie
                 if (frameType == "ON" || frameType == "2")
@@ -223,7 +236,7 @@ namespace MeterReader
                         {
                             Thread.Sleep(2000); 
                         }
-                        frameType = FrameType(odp);
+                        frameType = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._B, 1000));
                     } 
 
                 if (frameType == "3") // miernik
@@ -305,6 +318,7 @@ namespace MeterReader
                 }
                     // Zablokuj wstęp do opcji szeregowej
                     Monitor.Enter(portCom);
+                    odczytaneDane.Clear();
 
                     // Wyczysc i ustaw port
                     if (portCom.IsOpen)
@@ -319,12 +333,12 @@ namespace MeterReader
                     Thread.Sleep(500);
                     
                     // zapytanie o ilość pomiarów w ramach opcji
-                    while (portCom.ReadExisting().Length > 0)
+                    while (portCom.BytesToRead > 0 && portCom.ReadExisting().Length > 0)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
                     string odp = "";
-                    stat = FrameType(odp);
+                    stat = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._Q, 1000));
                     if (stat != "2")
                     {
                         // zamknij port, zdejmij blokadę
@@ -332,7 +346,7 @@ namespace MeterReader
                         Monitor.Exit(portCom);
                         return;
                     }
-                    stat = FrameType(odp);
+                    stat = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._P, 1000));
                     if (stat != "1")
                     {
                         // zamknij port, zdejmij blokadę
@@ -342,7 +356,7 @@ namespace MeterReader
                     }
                     // na tym porcie odzywa się miernik, możemy pobrać dane
                     // zapytanie o ilość pomiarów w ramkach
-                    stat = FrameType(odp);
+                    stat = FrameType(odp = SendCommandAndReadData(ZendeviaMeterCommandData._K, 1000));
                     if (stat != "1") // jeśli odpowiedź nie jest typu 1 to błąd
                     {
                         // zamknij port, zdejmij blokadę
@@ -359,11 +373,11 @@ namespace MeterReader
               
                     
                     // Wyczyść BUFOR
-                    while (portCom.ReadExisting().Length > 0)
+                    while (portCom.BytesToRead > 0 && portCom.ReadExisting().Length > 0)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
-                    
+                    SendToComPort(ZendeviaMeterCommandData._K);
                   portCom.ReadTimeout = 2000;
                   
                     int ret = 0;
@@ -466,6 +480,7 @@ namespace MeterReader
                            // decoded by ParseComment with code page 1250.
                            m.Komentarz = ParseComment(frame.Substring(45, 16));
                            m.Uwagi = ParseNotes(frame.Substring(2, 21));
+                           odczytaneDane.Add(m);
                            k++;
                         }
                     }

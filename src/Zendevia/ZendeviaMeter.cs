@@ -102,7 +102,7 @@ namespace MeterReader.Zendevia
                     // below start at a frame boundary.
                     while (true)
                     {
-                        string str = SerialPortCom.ReadExisting();
+                        string str = SerialPortCom.BytesToRead > 0 ? SerialPortCom.ReadExisting() : "";
                         if (str.Length == 0)
                         {
                             break;
@@ -175,7 +175,7 @@ namespace MeterReader.Zendevia
 
                     //Je¿eli ostatnie zapytanie transmisji zakoñczy³o siê prawid³owo wys³aj komband 'K'
 
-                    while (SerialPortCom.ReadExisting().Length > 0)
+                    while (SerialPortCom.BytesToRead > 0 && SerialPortCom.ReadExisting().Length > 0)
                     {
                         Thread.Sleep(100);
                     }
@@ -520,7 +520,7 @@ namespace MeterReader.Zendevia
             SerialPortCom.Open();
             // Draining before sending keeps earlier unread output from being mistaken for this
             // command's reply.
-            while (SerialPortCom.ReadExisting().Length > 0)
+            while (SerialPortCom.BytesToRead > 0 && SerialPortCom.ReadExisting().Length > 0)
             {
                 Thread.Sleep(100);
             }

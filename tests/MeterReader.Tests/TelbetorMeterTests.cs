@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using MeterReader.Telbetor;
+using MeterReader.Zendevia;
+using Xunit;
+
+namespace MeterReader.Tests
+{
+    public class TelbetorMeterTests
+    {
+        const string Found = "EndSearch True|" + StandIn.TelbetorPort + "|METERFOUND# s:01.01.0001 00:00:00 v:#COUNT:";
+
+        static TelbetorMeter Search(out Events events, string count = "4")
+        {
+            TelbetorMeter meter = new TelbetorMeter();
+            events = new Events(meter);
+            meter.ManualSearch(StandIn.TelbetorPort);
+            Assert.Equal(Found + count, events.WaitFor("EndSearch"));
+            return meter;
+        }
+
+        static string Date(int year, int month, int day)
+        {
+            return new DateTime(year, month, day).ToShortDateString();
+        }
+
+        [Fact]
+        public void ManualSearchFindsTheMeterOnTheNamedPort()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                Search(out events);
+                Assert.Equal("SearchCom " + StandIn.TelbetorPort, events.Log[0]);
+            }
+        }
+
+        [Fact]
+        public void CountIsTheLoggerReadCountWhenTheMemoryIsEmpty()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "tests/MeterReader.Tests/logger-only.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events, "3");
+                meter.ReadMeasurePointData();
+                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+                Assert.Empty(meter.ExportMeasurePointDataToListDictionary());
+            }
+        }
+
+        [Fact]
+        public void AutoSearchPassesOtherMetersAndFindsTheTelbetor()
+        {
+            using (new StandIn(StandIn.ZendeviaPort, "zendevia", "example/zendevia.txt"))
+            {
+                TelbetorMeter meter = new TelbetorMeter();
+                Events events = new Events(meter);
+                meter.AutoSearch();
+                Assert.Equal("EndSearch False||", events.WaitFor("EndSearch", 120));
+                using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+                {
+                    meter = new TelbetorMeter();
+                    events = new Events(meter);
+                    meter.AutoSearch();
+                    Assert.Equal(Found + "4", events.WaitFor("EndSearch", 120));
+                }
+            }
+        }
+
+        [Fact]
+        public void ReadGivesTheMemoryRecordsScaledAndDated()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events);
+                meter.ReadMeasurePointData();
+                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+                int start = events.Log.IndexOf("Status PREPARING");
+                Assert.Equal(new[] { "Progress 100/1352%", "Progress 200/1352%" }, events.Log.GetRange(start + 1, 2));
+                Assert.Contains("Progress 1352/1352%", events.Log);
+                List<Dictionary<string, string>> rows = meter.ExportMeasurePointDataToListDictionary();
+                Assert.Equal(4, rows.Count);
+                string[][] expected =
+                {
+                    new[] { Date(2024, 3, 15), "14:07:30", "123.4" },
+                    new[] { Date(2024, 3, 15), "14:08:01", "512" },
+                    new[] { Date(2024, 3, 15), "14:09:10", "12.34" },
+                    new[] { Date(1995, 12, 31), "23:59:58", "0.5" }
+                };
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    Assert.Equal(expected[i], new[] { rows[i]["Data"], rows[i]["Godzina"], rows[i]["WynikPomiaru"] });
+                    Assert.Equal(new[] { "OFL", "Data", "Godzina", "WynikPomiaru", "IloscPomiarow" }, rows[i].Keys);
+                }
+            }
+        }
+
+        [Fact]
+        public void LoggerSeriesFollowTheMemoryRowsAfterASeparator()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events);
+                meter.ReadFromDataLogger = true;
+                meter.ReadMeasurePointData();
+                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+                List<Dictionary<string, string>> rows = meter.ExportMeasurePointDataToListDictionary();
+                Assert.Equal(9, rows.Count);
+                string[][] expected =
+                {
+                    new[] { "Logger", "0001", "----" },
+                    new[] { Date(2024, 3, 16), "08:10:15", "45.6" },
+                    new[] { Date(2024, 3, 16), "08:10:45", "47.1" },
+                    new[] { "Logger", "0002", "----" },
+                    new[] { Date(2024, 3, 17), "09:15:20", "1020" }
+                };
+                for (int i = 0; i < expected.Length; i++)
+                {
+                    Dictionary<string, string> row = rows[4 + i];
+                    Assert.Equal(expected[i], new[] { row["Data"], row["Godzina"], row["WynikPomiaru"] });
+                    Assert.Equal(expected[i][0] == "Logger", row.ContainsKey("Uwagi") && row["Uwagi"] == "SEPARATOR");
+                }
+            }
+            ZendeviaMeter zendevia = new ZendeviaMeter();
+            zendevia.ReadFromDataLogger = true;
+            Assert.False(zendevia.ReadFromDataLogger);
+        }
+
+        [Fact]
+        public void AbortEndsTheReadIncomplete()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events);
+                meter.OnStatusChange += status => meter.AbortConnection();
+                try
+                {
+                    meter.ReadMeasurePointData();
+                    Assert.Equal("EndRead NoCompleteDatas", events.WaitFor("EndRead"));
+                }
+                finally
+                {
+                    meter.AllowConnection();
+                }
+            }
+        }
+
+        [Fact]
+        public void DirectCommandGivesTheReplyBytesAsText()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events);
+                string reply = meter.SendMessageAndReadDatas(TelbetorMeterCommandData.Timing, 2000);
+                Assert.StartsWith("aa_dd_", reply);
+                Assert.Equal(19, reply.Split('_').Length - 1);
+                Assert.True(meter.SendToCom("11"));
+            }
+        }
+    }
+}
