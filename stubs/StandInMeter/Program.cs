@@ -32,6 +32,7 @@ namespace StandInMeter
             Stream input = Console.OpenStandardInput();
             output = Console.OpenStandardOutput();
             bool zendevia = args[0] == "zendevia";
+            List<string[]> records = Readings(lines, null);
             bool afterT = false;
             bool downloadNext = false;
             int command;
@@ -39,7 +40,6 @@ namespace StandInMeter
             {
                 if (zendevia)
                 {
-                    List<string[]> records = Readings(lines, null);
                     switch ((char)command)
                     {
                         case 'I':

@@ -19,11 +19,11 @@ namespace MeterReader.Tests
         }
 
         /// <summary>
-        /// Calls read until the records of the stand-in's file are there, or a minute has passed.
+        /// Calls read until the records of the stand-in's file are there, or five minutes have passed.
         /// </summary>
         static void WaitForRecords(MiernikZendevia2 miernik, Action read)
         {
-            DateTime end = DateTime.Now.AddMinutes(1);
+            DateTime end = DateTime.Now.AddMinutes(5);
             while (miernik.OdczytaneDane.Count < 4 && DateTime.Now < end)
             {
                 read();

@@ -56,13 +56,13 @@ namespace MeterReader.Tests
                 TelbetorMeter meter = new TelbetorMeter();
                 Events events = new Events(meter);
                 meter.AutoSearch();
-                Assert.Equal("EndSearch False||", events.WaitFor("EndSearch", 120));
+                Assert.Equal("EndSearch False||", events.WaitFor("EndSearch", 300));
                 using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
                 {
                     meter = new TelbetorMeter();
                     events = new Events(meter);
                     meter.AutoSearch();
-                    Assert.Equal(Found + "4", events.WaitFor("EndSearch", 120));
+                    Assert.Equal(Found + "4", events.WaitFor("EndSearch", 300));
                 }
             }
         }

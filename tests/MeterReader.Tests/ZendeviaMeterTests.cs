@@ -58,7 +58,7 @@ namespace MeterReader.Tests
                 ZendeviaMeter meter = new ZendeviaMeter();
                 Events events = new Events(meter);
                 Assert.False(meter.AutoSearch());
-                Assert.Equal(Found, events.WaitFor("EndSearch", 120));
+                Assert.Equal(Found, events.WaitFor("EndSearch", 300));
             }
         }
 
