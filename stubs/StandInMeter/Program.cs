@@ -4,8 +4,9 @@
  * that the drivers decode on stdout, built from the readings file it is given.
  *   zendevia FILE: a Zendevia L-100, lines "yy-mm-dd;hh:mm:ss;value;OFL|UFL|;type 0/1/2;
  *     type values (1: reference relative, 2: count sum min max);probe code;angle code;comment".
- *   telbetor FILE: a Telbetor LXP-1, lines "M;yy-mm-dd;hh:mm:ss;value;range level" for the memory,
- *     "L;yy-mm-dd;hh:mm:ss;step in s" opening a logger series and "V;value;range level" in it.
+ *   telbetor FILE: a Telbetor LXP-1, lines "M;yy-mm-dd;hh:mm:ss;value;range level[;alarm byte]"
+ *     for the memory, "L;yy-mm-dd;hh:mm:ss;step in s" opening a logger series and
+ *     "V;value;range level" in it.
  * Mono's SerialPort.Read(char[]) waits for its whole count, so each short Zendevia reply is one
  * 100-char frame and the closing "!!" of a download is padded with NULs to a record's 63 chars.
  * An optional third argument changes the Zendevia's answers: "busy" answers the first I with an
@@ -265,6 +266,7 @@ namespace StandInMeter
             for (int n = 0; n < memory.Count && n < 103; n++)
             {
                 int slot = 13 * n;
+                frame[slot + 2] = (byte)(memory[n].Length > 5 ? int.Parse(memory[n][5]) : 0);
                 DateTimeBytes(memory[n][1], memory[n][2]).CopyTo(frame, slot + 3);
                 frame[slot + 10] = (byte)(n + 1);
                 Value(memory[n][3], int.Parse(memory[n][4])).CopyTo(frame, slot + 11);

@@ -49,6 +49,19 @@ namespace MeterReader.Tests
         }
 
         [Fact]
+        public void MemoryParseEndsAtARecordWithAnAlarm()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "tests/MeterReader.Tests/memory-alarm.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events, "3");
+                meter.ReadMeasurePointData();
+                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+                Assert.Equal("123.4", Assert.Single(meter.ExportMeasurePointDataToListDictionary())["WynikPomiaru"]);
+            }
+        }
+
+        [Fact]
         public void AutoSearchPassesOtherMetersAndFindsTheTelbetor()
         {
             using (new StandIn(StandIn.ZendeviaPort, "zendevia", "example/zendevia.txt"))
