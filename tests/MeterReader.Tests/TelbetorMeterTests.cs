@@ -19,6 +19,16 @@ namespace MeterReader.Tests
             return meter;
         }
 
+        /// <summary>
+        /// Reads the meter found, expects the read to end Ok and returns the exported rows.
+        /// </summary>
+        static List<Dictionary<string, string>> Read(TelbetorMeter meter, Events events)
+        {
+            meter.ReadMeasurePointData();
+            Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+            return meter.ExportMeasurePointDataToListDictionary();
+        }
+
         static string Date(int year, int month, int day)
         {
             return new DateTime(year, month, day).ToShortDateString();
@@ -42,9 +52,7 @@ namespace MeterReader.Tests
             {
                 Events events;
                 TelbetorMeter meter = Search(out events, "3");
-                meter.ReadMeasurePointData();
-                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
-                Assert.Empty(meter.ExportMeasurePointDataToListDictionary());
+                Assert.Empty(Read(meter, events));
             }
         }
 
@@ -55,9 +63,7 @@ namespace MeterReader.Tests
             {
                 Events events;
                 TelbetorMeter meter = Search(out events, "3");
-                meter.ReadMeasurePointData();
-                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
-                Assert.Equal("123.4", Assert.Single(meter.ExportMeasurePointDataToListDictionary())["WynikPomiaru"]);
+                Assert.Equal("123.4", Assert.Single(Read(meter, events))["WynikPomiaru"]);
             }
         }
 
@@ -87,12 +93,10 @@ namespace MeterReader.Tests
             {
                 Events events;
                 TelbetorMeter meter = Search(out events);
-                meter.ReadMeasurePointData();
-                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
+                List<Dictionary<string, string>> rows = Read(meter, events);
                 int start = events.Log.IndexOf("Status PREPARING");
                 Assert.Equal(new[] { "Progress 100/1352%", "Progress 200/1352%" }, events.Log.GetRange(start + 1, 2));
                 Assert.Contains("Progress 1352/1352%", events.Log);
-                List<Dictionary<string, string>> rows = meter.ExportMeasurePointDataToListDictionary();
                 Assert.Equal(4, rows.Count);
                 string[][] expected =
                 {
@@ -117,9 +121,7 @@ namespace MeterReader.Tests
                 Events events;
                 TelbetorMeter meter = Search(out events);
                 meter.ReadFromDataLogger = true;
-                meter.ReadMeasurePointData();
-                Assert.Equal("EndRead Ok", events.WaitFor("EndRead"));
-                List<Dictionary<string, string>> rows = meter.ExportMeasurePointDataToListDictionary();
+                List<Dictionary<string, string>> rows = Read(meter, events);
                 Assert.Equal(9, rows.Count);
                 string[][] expected =
                 {
