@@ -219,7 +219,12 @@ namespace MeterReader
         {
             // wartość domyślna 1, jest mnożna przez jakieś pomiary tak uniknięcie
             // dzielenia przez zero
-            return ConvertToInteger(stringValue, 1);
+            double result;
+            if (Double.TryParse(stringValue, out result))
+            {
+                return result;
+            }
+            return 1;
         }
 
         /// <summary>
@@ -290,55 +295,57 @@ namespace MeterReader
         {
             Monitor.Enter(serialPort);
             bool przekroczonyLimitCzasu = false;
-            if (!_AbortThread)
+            // The lock is released in finally, so an aborted probe or a throwing listener does not
+            // leave the shared port locked.
+            try
             {
-                // The event is raised before the port is tested, so listeners can show which port
-                // is being checked.
-                SearchComByEvent(port);
-                if (serialPort == null) return przekroczonyLimitCzasu;
-                if (port == null)
+                if (!_AbortThread)
                 {
-                    Monitor.Exit(serialPort);
-                    return przekroczonyLimitCzasu;
-                }
-                
-                // zamknij port po rozpoczęciu procesu wykrywania
-                if (serialPort.IsOpen) serialPort.Close();
-
-                serialPort.PortName = port;
-                // A separate SerialPort instance with default settings tests the port, so the
-                // shared port's configuration is left untouched. Success only means the port
-                // opens; it does not mean a meter answered.
-                SerialPort threadSerialPort = new SerialPort(port);
-
-                try
-                {
-                    threadSerialPort.Open();
-                    if (threadSerialPort.IsOpen)
+                    // The event is raised before the port is tested, so listeners can show which
+                    // port is being checked.
+                    SearchComByEvent(port);
+                    if (serialPort == null) return przekroczonyLimitCzasu;
+                    if (port == null)
                     {
+                        return przekroczonyLimitCzasu;
+                    }
+
+                    // zamknij port po rozpoczęciu procesu wykrywania
+                    if (serialPort.IsOpen) serialPort.Close();
+
+                    serialPort.PortName = port;
+                    // A separate SerialPort instance with default settings tests the port, so the
+                    // shared port's configuration is left untouched. Success only means the port
+                    // opens; it does not mean a meter answered.
+                    SerialPort threadSerialPort = new SerialPort(port);
+
+                    try
+                    {
+                        threadSerialPort.Open();
+                        if (threadSerialPort.IsOpen)
+                        {
+                            threadSerialPort.Close();
+                            // True here means only that the port could be opened and closed.
+                            przekroczonyLimitCzasu = true;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        przekroczonyLimitCzasu = false;
+
                         threadSerialPort.Close();
-                        // True here means only that the port could be opened and closed.
-                        przekroczonyLimitCzasu = true;
+                        DisposeSearchThread(threadSerialPort);
+
+                        serialPort.Close();
+                        return przekroczonyLimitCzasu;
                     }
                 }
-                catch (Exception)
-                {
-                    przekroczonyLimitCzasu = false;
-
-                    threadSerialPort.Close();
-                    DisposeSearchThread(threadSerialPort);
-                    
-                    serialPort.Close();
-                    Monitor.Exit(serialPort);
-                    return przekroczonyLimitCzasu;
-                }
-
-              
-
-
+                serialPort.Close();
             }
-            serialPort.Close();
-            Monitor.Exit(serialPort);
+            finally
+            {
+                Monitor.Exit(serialPort);
+            }
             return przekroczonyLimitCzasu;
         }
 
@@ -600,7 +607,12 @@ namespace MeterReader
                     str = a.GetManifestResourceStream(objectName);
                     if (str != null)
                     {
-                        image = Image.FromStream(str);
+                        // The image is copied, as one read from a stream needs that stream open
+                        // for as long as it is used.
+                        using (Image obraz = Image.FromStream(str))
+                        {
+                            image = new Bitmap(obraz);
+                        }
                         str.Close();
                         str.Dispose();
                         str = null;
@@ -636,16 +648,16 @@ namespace MeterReader
             }
 
             // With noZero and a default of 1, a month of 0 or an unreadable month becomes 1. The
-            // day is treated the same way.
+            // day is treated the same way. An unreadable hour, minute or second becomes 1.
             int formatMonth = ConvertToInteger(month, 1, true);
 
             int formatDay = ConvertToInteger(day, 1, true);
 
-            int formatHour = ConvertToInteger(hour, 1, true);
+            int formatHour = ConvertToInteger(hour, 1);
 
-            int formatMinut = ConvertToInteger(minut, 1, true);
+            int formatMinut = ConvertToInteger(minut, 1);
 
-            int formatSecond = ConvertToInteger(second, 1, true);
+            int formatSecond = ConvertToInteger(second, 1);
 
 
             // If the parts do not form a valid date, for example day 31 in month 2, the
@@ -944,13 +956,17 @@ namespace MeterReader
             try
             {
                 // Example: "METERFOUND# s:... v:...#COUNT:12" splits on '#' into a third part
-                // "COUNT:12", which gives 12. If a part is missing the result is -1; text that
-                // cannot be parsed gives 0.
+                // "COUNT:12", which gives 12. If a part is missing or cannot be parsed the result
+                // is -1.
                 string[] texts = tekst.Split('#');
                 string[] count = texts[2].Split(':');
                 if (Int32.TryParse(count[1], out _NumberOfMeasurementsInMemory))
                 {
                     NumberOfMeasurementsInMemory = _NumberOfMeasurementsInMemory;
+                }
+                else
+                {
+                    _NumberOfMeasurementsInMemory = -1;
                 }
             }
             catch

@@ -243,7 +243,7 @@ namespace MeterReader
                 {
                     List<string> l = ParseMeterInfo(odp);
                     // udalo sie wyciągnąć informacje o mierniku
-                    if (l.Count >= 3)
+                    if (l != null && l.Count >= 3)
                     {
                         // Result text has the form "METERFOUND#Fotometr s:<serial>
                         // v:<version>#COUNT:<n>", with fields taken from offsets 30 (17 chars) and
@@ -261,6 +261,8 @@ namespace MeterReader
                 {
                     odp = "NOFOUND";
                 }
+                // port bez miernika zamknij
+                if (!ret) portCom.Close();
                 // wyjdź z blokady
                 Monitor.Exit(portCom);
             
@@ -396,11 +398,11 @@ namespace MeterReader
                         // Read may return fewer chars than asked, so the offset grows until all
                         // 106 chars of the type 3 header are in; a stalled port ends the loop
                         // through the 2000 ms ReadTimeout as a TimeoutException.
-                        ret = portCom.Read(b, ret, b.Length - ret);
+                        ret += portCom.Read(b, ret, b.Length - ret);
                     } while (ret < 106);
                     string frame = new String(b);
                     stat = FrameType(frame);
-                    if ((ret != 106) && (stat != "3")) // Ramka typu 3, nagłówek
+                    if ((ret != 106) || (stat != "3")) // Ramka typu 3, nagłówek
                     {
                         // zamknij port, zdejmij blokadę
                         portCom.Close();
@@ -415,7 +417,7 @@ namespace MeterReader
                     
                     frame = new String(b);
                     stat = FrameType(frame);
-                    if ((ret != 2) && (stat != "!!")) // Ramka typu 4, nagłówek końca wiadomości
+                    if ((ret != 2) || (stat != "!!")) // Ramka typu 4, nagłówek końca wiadomości
                     {
                         // zamknij port, zdejmij blokadę
                         portCom.Close();
@@ -537,6 +539,10 @@ namespace MeterReader
                  thread.Join();
                  thread = null;
              }
+            if (portCom != null)
+            {
+                portCom.Dispose();
+            }
         }
         /// <summary>
         /// Sprawdz typ ramki
@@ -678,7 +684,8 @@ namespace MeterReader
         private List<string> ParseMeterInfo(string ramka)
         {
             if (ramka == null) return null;
-            if (ramka.Length < 5) return null;
+            // The version ends at char 52, so a shorter frame holds no meter info.
+            if (ramka.Length < 53) return null;
             if (ramka[0] != '%' ||
                ramka[1] != '%' ||
                ramka[ramka.Length - 2] != '#' ||

@@ -138,56 +138,61 @@ namespace MeterReader.Telbetor
         public override bool SearchMeterOnPort(string port, out string odp)
         {
             // The lock is taken before the null check below, so a null SerialPortCom throws here.
-            // Every later return path must release the lock itself.
+            // It is released in finally, also when the search thread is aborted during the probe.
             Monitor.Enter(SerialPortCom);
             
             bool result = false;
             odp = "";
-            if (_AbortThread) { Monitor.Exit(SerialPortCom); return result; }
-            if (SerialPortCom == null) return result;
-            if (port == null || port == "") { Monitor.Exit(SerialPortCom); return result; }
-            
-            string theFlameData = "";
-            string theFlameType = "";
-
-            if (_AbortThread == false)
+            try
             {
-                SearchComByEvent(port);
+                if (_AbortThread) { return result; }
+                if (SerialPortCom == null) return result;
+                if (port == null || port == "") { return result; }
 
-                MeterPort = null;
+                string theFlameData = "";
+                string theFlameType = "";
 
-                // The port is closed before its name is changed, because PortName cannot be set
-                // while the port is open.
-                if (SerialPortCom.IsOpen) SerialPortCom.Close();
-                SerialPortCom.PortName = port;
-                try
+                if (_AbortThread == false)
                 {
-                    if (SerialPortCom.IsOpen == false) SerialPortCom.Open();
+                    SearchComByEvent(port);
+
+                    MeterPort = null;
+
+                    // The port is closed before its name is changed, because PortName cannot be
+                    // set while the port is open.
+                    if (SerialPortCom.IsOpen) SerialPortCom.Close();
+                    SerialPortCom.PortName = port;
+                    try
+                    {
+                        if (SerialPortCom.IsOpen == false) SerialPortCom.Open();
+                    }
+                    catch
+                    {
+                        SerialPortCom.Close();
+                        return result;
+                    }
                 }
-                catch
+
+                if (_AbortThread == false)
                 {
-                    SerialPortCom.Close();
-                    Monitor.Exit(SerialPortCom);
-                    return result;
+                    // A meter counts as found only if it answers the timing command within 4000
+                    // ms. That reply also fills MeasurementCount and the info string returned in
+                    // odp.
+                    theFlameData = SendMessageAndReadDatas("0X11", 4000);
+                    if (theFlameData != "" && theFlameData != null && _AbortThread == false)
+                    {
+                        theFlameType = GetFlameType(theFlameData);
+                        FillData(theFlameType, theFlameData);
+
+                        result = true;
+                        odp = _meterInfo.GetFormatMeterInfo();
+                    }
                 }
             }
-
-            if (_AbortThread == false)
+            finally
             {
-                // A meter counts as found only if it answers the timing command within 4000 ms.
-                // That reply also fills MeasurementCount and the info string returned in odp.
-                theFlameData = SendMessageAndReadDatas("0X11", 4000);
-                if (theFlameData != "" && theFlameData != null && _AbortThread == false)
-                {
-                    theFlameType = GetFlameType(theFlameData);
-                    FillData(theFlameType, theFlameData);
-                      
-                    result = true;
-                    odp = _meterInfo.GetFormatMeterInfo();
-                }
+                Monitor.Exit(SerialPortCom);
             }
-
-            Monitor.Exit(SerialPortCom); 
             return result;
         }
 
@@ -312,13 +317,13 @@ namespace MeterReader.Telbetor
 
                 try
                 {
-                    // If opening fails, the lock is released here and then GetDatas still runs.
-                    // Its final Exit would release the lock a second time.
+                    // If opening fails, the error goes on to the catch below, which reports Error
+                    // and releases the lock once.
                     if (SerialPortCom.IsOpen == false) SerialPortCom.Open();
                 }
                 catch
                 {
-                    Monitor.Exit(SerialPortCom);
+                    throw;
                 }
 
                 SetStatusByEvent("PREPARING");
@@ -539,8 +544,8 @@ namespace MeterReader.Telbetor
                     for (int i = 0; i < ss.Length; )
                     {
                         // Records are 13 tokens wide, but each one also reads tokens i+13 and
-                        // i+14. This check keeps the read of i+13 in range.
-                        if (i + 13 >= ss.Length) break;
+                        // i+14. This check keeps the read of i+14 in range.
+                        if (i + 14 >= ss.Length) break;
 
                         bool result = GetDataIicMemOneData(i, ss);
      
@@ -621,7 +626,7 @@ namespace MeterReader.Telbetor
 
                 // Records carrying this fixed default timestamp count as empty slots. They are not
                 // added and they end the parse.
-                if (dt != new DateTime(2000, 1, 1, 1, 1, 1))
+                if (dt != new DateTime(2000, 1, 1))
                 {
                     Measurements.Add(newMeasurement);
 

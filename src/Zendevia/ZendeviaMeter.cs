@@ -203,7 +203,7 @@ namespace MeterReader.Zendevia
                         while (ileOdebralo < 106);
                         string ramka1 = new string(bufor);
                         typRamki = TypRamki(ramka1);
-                        if ((ileOdebralo != 106) && (typRamki != "3"))
+                        if ((ileOdebralo != 106) || (typRamki != "3"))
                         {
                             SerialPortCom.Close();
                             if (OnEndReadData != null)
@@ -220,7 +220,7 @@ namespace MeterReader.Zendevia
                         ileOdebralo = SerialPortCom.Read(bufor, 0, bufor.Length);
                         ramka1 = new string(bufor);
                         typRamki = TypRamki(ramka1);
-                        if ((ileOdebralo != 2) && (typRamki != "!!"))
+                        if ((ileOdebralo != 2) || (typRamki != "!!"))
                         {
                             SerialPortCom.Close();
                             if (OnEndReadData != null)
@@ -478,7 +478,7 @@ namespace MeterReader.Zendevia
                 if (typRamki == "3")
                 {
                     daneRamki = ParsujInfoMiernika(odp);
-                    if (daneRamki.Count >= 3)
+                    if (daneRamki != null && daneRamki.Count >= 3)
                     {
                         odp = "METERFOUND#" + daneRamki[0] + " s:" + daneRamki[1] + " v:" + daneRamki[2] + "#COUNT:" + daneRamki[3];
                         find = true;
@@ -493,11 +493,12 @@ namespace MeterReader.Zendevia
                 {
                     odp = "NOFOUND";
                 }
-                Monitor.Exit(SerialPortCom);
                 ClosePort();
+                Monitor.Exit(SerialPortCom);
             }
             catch (Exception)
             {
+                odp = "NOFOUND";
                 ClosePort();
                 Monitor.Exit(SerialPortCom);
             }            

@@ -10,7 +10,8 @@
  * Mono's SerialPort.Read(char[]) waits for its whole count, so each short Zendevia reply is one
  * 100-char frame and the closing "!!" of a download is padded with NULs to a record's 63 chars.
  * An optional third argument changes the Zendevia's answers: "busy" answers the first I with an
- * "ON" frame, "locked" answers Q with an "ON" frame.
+ * "ON" frame, "locked" answers Q with an "ON" frame, "other" answers I and B as a device that
+ * is no photometer.
  */
 using System;
 using System.Collections.Generic;
@@ -51,7 +52,9 @@ namespace StandInMeter
                             }
                             else
                             {
-                                Send(Frame(100, (char)3, records.Count));
+                                byte[] info = Frame(100, (char)3, records.Count);
+                                info[10] = (byte)(option == "other" ? 0x20 : 0);
+                                Send(info);
                             }
                             break;
                         case 'Q':

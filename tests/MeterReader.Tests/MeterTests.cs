@@ -33,5 +33,11 @@ namespace MeterReader.Tests
             Assert.Equal("ff", meter.GetStringFromByte(255));
             Assert.False(meter.EndSearch());
         }
+
+        [Fact]
+        public void ConvertToDoubleKeepsTheFraction()
+        {
+            Assert.Equal(2.5, new TelbetorMeter().ConvertToDouble(2.5.ToString()));
+        }
     }
 }

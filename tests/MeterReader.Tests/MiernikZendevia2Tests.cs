@@ -41,6 +41,12 @@ namespace MeterReader.Tests
                 Assert.False(new MiernikZendevia2().SearchOnPort(StandIn.TelbetorPort, out odp));
                 Assert.Equal("NOFOUND", odp);
             }
+            using (new StandIn(StandIn.ZendeviaPort, "zendevia", "example/zendevia.txt", "other"))
+            {
+                string odp;
+                Assert.False(new MiernikZendevia2().SearchOnPort(StandIn.ZendeviaPort, out odp));
+                Assert.Equal("NOFOUND", odp);
+            }
         }
 
         [Fact]

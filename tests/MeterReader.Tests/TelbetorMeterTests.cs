@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using MeterReader.Telbetor;
 using MeterReader.Zendevia;
 using Xunit;
@@ -68,6 +70,62 @@ namespace MeterReader.Tests
         }
 
         [Fact]
+        public void AMemoryFullToTheEndOfItsFrameIsReadWhole()
+        {
+            string readings = Path.Combine(Path.GetTempPath(), "telbetor-full.txt");
+            File.WriteAllLines(readings, Enumerable.Repeat("M;24-03-15;14:07:30;1.5;1", 103));
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", readings))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events, "103");
+                Assert.Equal(103, Read(meter, events).Count);
+                Assert.Contains("Status DoneDataIticMem", events.Log);
+            }
+        }
+
+        /// <summary>
+        /// Reads from a port that cannot be opened.
+        /// </summary>
+        class MissingPortMeter : TelbetorMeter
+        {
+            public void Read()
+            {
+                SerialPortCom.PortName = "/dev/ttyUSB9";
+                ReadMeasurePointDataThred();
+            }
+        }
+
+        [Fact]
+        public void AReadWhosePortDoesNotOpenEndsInError()
+        {
+            MissingPortMeter meter = new MissingPortMeter();
+            Events events = new Events(meter);
+            meter.Read();
+            Assert.Equal(new[] { "EndRead Error" }, events.Log);
+        }
+
+        [Fact]
+        public void AThrowingSearchComListenerLeavesThePortFree()
+        {
+            using (new StandIn(StandIn.TelbetorPort, "telbetor", "example/telbetor.txt"))
+            {
+                Events events;
+                TelbetorMeter meter = Search(out events);
+                bool throwOnce = true;
+                meter.OnSearchCom += com =>
+                {
+                    if (throwOnce)
+                    {
+                        throwOnce = false;
+                        throw new InvalidOperationException();
+                    }
+                };
+                meter.ReadMeasurePointData();
+                Assert.Equal(4, Read(meter, events).Count);
+            }
+        }
+
+        [Fact]
         public void AutoSearchPassesOtherMetersAndFindsTheTelbetor()
         {
             using (new StandIn(StandIn.ZendeviaPort, "zendevia", "example/zendevia.txt"))
@@ -101,7 +159,7 @@ namespace MeterReader.Tests
                 string[][] expected =
                 {
                     new[] { Date(2024, 3, 15), "14:07:30", "123.4" },
-                    new[] { Date(2024, 3, 15), "14:08:01", "512" },
+                    new[] { Date(2024, 3, 15), "14:08:00", "512" },
                     new[] { Date(2024, 3, 15), "14:09:10", "12.34" },
                     new[] { Date(1995, 12, 31), "23:59:58", "0.5" }
                 };
