@@ -117,18 +117,18 @@ namespace MeterReader.Telbetor
         {
             if (flameType != null && flameType != "")
             {
-                if (flameType == "0X11")
+                if (flameType == TelbetorMeterCommandData.Timing)
                 {
                     GetDataTiming(flameData);
                 }
                 else
-                if (flameType == "0X12")
+                if (flameType == TelbetorMeterCommandData.IIC_MEM_99)
                 {
                     GetDataIicMem(flameData, false);
 
                 }
                 else
-                if (flameType == "0X13")
+                if (flameType == TelbetorMeterCommandData.DataLogger)
                 {
                     GetDataDataLogger(flameData, true);
                 }
@@ -178,7 +178,7 @@ namespace MeterReader.Telbetor
                     // A meter counts as found only if it answers the timing command within 4000
                     // ms. That reply also fills MeasurementCount and the info string returned in
                     // odp.
-                    theFlameData = SendMessageAndReadDatas("0X11", 4000);
+                    theFlameData = SendMessageAndReadDatas(TelbetorMeterCommandData.Timing, 4000);
                     if (theFlameData != "" && theFlameData != null && _AbortThread == false)
                     {
                         theFlameType = GetFlameType(theFlameData);
@@ -665,13 +665,13 @@ namespace MeterReader.Telbetor
             // readings. The logger is read afterwards unless the run was aborted.
             if (NumberOfMeasurementsInMemory != 0)
             {
-                GetData("0X12");
+                GetData(TelbetorMeterCommandData.IIC_MEM_99);
             }
 
             if (_AbortThread == false)
             { 
                 if(ReadFromDataLogger)
-                  GetData("0X13");
+                  GetData(TelbetorMeterCommandData.DataLogger);
             }
 
             EndReadDatasByEvent();
@@ -733,9 +733,9 @@ namespace MeterReader.Telbetor
                     string started_flame = odp.Replace("_", "").Substring(0, 4).ToLower();
                     switch (started_flame)
                     {
-                        case "aadd": result = "0X11"; break;
-                        case "bb88": result = "0X12"; break;
-                        case "aacc": result = "0X13"; break;
+                        case "aadd": result = TelbetorMeterCommandData.Timing; break;
+                        case "bb88": result = TelbetorMeterCommandData.IIC_MEM_99; break;
+                        case "aacc": result = TelbetorMeterCommandData.DataLogger; break;
                     }
                 }
             }
@@ -897,7 +897,7 @@ namespace MeterReader.Telbetor
 
         private bool SetMeterFrameSize(bool isMeterFrameSizeSetted, string str, string command)
         {
-            if (isMeterFrameSizeSetted == false && command == "0X13")
+            if (isMeterFrameSizeSetted == false && command == TelbetorMeterCommandData.DataLogger)
             {
                 // Only the first 16 characters are examined, which is the first five bytes plus
                 // part of the sixth in "xx_" form. This needs at least 16 characters or Remove
@@ -936,12 +936,12 @@ namespace MeterReader.Telbetor
             {
                 // Logger progress counts bytes after the 7-byte header, while memory progress
                 // counts raw bytes received.
-                if (command == "0X13") //logger
+                if (command == TelbetorMeterCommandData.DataLogger) //logger
                 {
                     VisualizeProgresReadDataByEvent(charCounter, true);
                 }
                 else
-                if (command == "0X12") //iicmem
+                if (command == TelbetorMeterCommandData.IIC_MEM_99) //iicmem
                 {
                     VisualizeProgresReadDataByEvent(wholeLenght, true);
                 }
