@@ -149,8 +149,8 @@ namespace MeterReader.Telbetor
                 if (SerialPortCom == null) return result;
                 if (port == null || port == "") { return result; }
 
-                string theFlameData = "";
-                string theFlameType = "";
+                string theFrameData = "";
+                string theFrameType = "";
 
                 if (_AbortThread == false)
                 {
@@ -178,11 +178,11 @@ namespace MeterReader.Telbetor
                     // A meter counts as found only if it answers the timing command within 4000
                     // ms. That reply also fills MeasurementCount and the info string returned in
                     // odp.
-                    theFlameData = SendMessageAndReadDatas(TelbetorMeterCommandData.Timing, 4000);
-                    if (theFlameData != "" && theFlameData != null && _AbortThread == false)
+                    theFrameData = SendMessageAndReadDatas(TelbetorMeterCommandData.Timing, 4000);
+                    if (theFrameData != "" && theFrameData != null && _AbortThread == false)
                     {
-                        theFlameType = GetFlameType(theFlameData);
-                        FillData(theFlameType, theFlameData);
+                        theFrameType = GetFrameType(theFrameData);
+                        FillData(theFrameType, theFrameData);
 
                         result = true;
                         odp = _meterInfo.GetFormatMeterInfo();
@@ -389,15 +389,15 @@ namespace MeterReader.Telbetor
 
         private bool GetData(string meterCommandData)
         {
-            string theFlameData = "";
+            string theFrameData = "";
             bool result = false;
-            string theFlameType = "";
+            string theFrameType = "";
 
-            theFlameData = SendMessageAndReadDatas(meterCommandData, 4000, true);
-            if (_AbortThread == false && theFlameData != "" && theFlameData != null)
+            theFrameData = SendMessageAndReadDatas(meterCommandData, 4000, true);
+            if (_AbortThread == false && theFrameData != "" && theFrameData != null)
             {
-                theFlameType = GetFlameType(theFlameData);
-                FillData(theFlameType, theFlameData);
+                theFrameType = GetFrameType(theFrameData);
+                FillData(theFrameType, theFrameData);
 
                 result = true;
             }
@@ -411,13 +411,13 @@ namespace MeterReader.Telbetor
         /// value's time is the series start time plus its index times the step in byte 1. Any error
         /// silently stops the parse, leaving the rows decoded so far.
         /// </summary>
-        private void GetDataDataLogger(string flameData, bool UpdateProgressBar)
+        private void GetDataDataLogger(string frameData, bool UpdateProgressBar)
         {
             try
             {
                 SetStatusByEvent("StartDataLoggerOperation");
 
-                string[] ss = flameData.Split(new string[] { "_aa_56_" }, StringSplitOptions.None);
+                string[] ss = frameData.Split(new string[] { "_aa_56_" }, StringSplitOptions.None);
                 for (int i = 1; i < ss.Length; i++)
                 {
                     string[] ss1 = ss[i].Split('_');
@@ -425,13 +425,13 @@ namespace MeterReader.Telbetor
 
                     // Inside a series, the start date/time fields begin at token 4 after the
                     // marker.
-                    DateTime dt = GetLoggerMeasurementDateTime(4 /*start index for datas in datalogger flame*/, ss1);
+                    DateTime dt = GetLoggerMeasurementDateTime(4 /*start index for datas in datalogger frame*/, ss1);
 
                     Measurements.Add(CreateDataSeperator(i));
 
                     // Values start at token 11 and take three tokens each: high byte, low byte,
                     // status. With j stepping by 3, value n reads tokens 11+3n to 13+3n.
-                    int offset = 11; /* offset of the first data in the flame */
+                    int offset = 11; /* offset of the first data in the frame */
 
                     int counter = 1;
                     for (int j = 0; j < ss1.Length-2; j += 3)
@@ -528,11 +528,11 @@ namespace MeterReader.Telbetor
             catch (Exception) { return null; }
         }
 
-        private void GetDataIicMem(string flameData, bool UpdateProgressBar)
+        private void GetDataIicMem(string frameData, bool UpdateProgressBar)
         {
             try
             {
-                string fullData = flameData;
+                string fullData = frameData;
 
                 string[] ss = fullData.Split('_');
                 // Frames shorter than about 1351 tokens are treated as incomplete and yield no
@@ -678,11 +678,11 @@ namespace MeterReader.Telbetor
 
         }
 
-        private void GetDataTiming(string flameData) 
+        private void GetDataTiming(string frameData) 
         {
             try
             {
-                string fullData = flameData;
+                string fullData = frameData;
 
                 string[] ss = fullData.Split('_');
                 if (ss.Length > 19)
@@ -721,7 +721,7 @@ namespace MeterReader.Telbetor
 
         }
         
-        private string GetFlameType(string odp)
+        private string GetFrameType(string odp)
         {
             string result = "";
             try
@@ -730,8 +730,8 @@ namespace MeterReader.Telbetor
                 {
                     // The type comes from the first two received bytes. A reply shorter than two
                     // bytes throws inside Substring, and that is reported as an empty type.
-                    string started_flame = odp.Replace("_", "").Substring(0, 4).ToLower();
-                    switch (started_flame)
+                    string started_frame = odp.Replace("_", "").Substring(0, 4).ToLower();
+                    switch (started_frame)
                     {
                         case "aadd": result = TelbetorMeterCommandData.Timing; break;
                         case "bb88": result = TelbetorMeterCommandData.IIC_MEM_99; break;
@@ -747,7 +747,7 @@ namespace MeterReader.Telbetor
             return result;
         }
 
-        private string GetFormatMeterInfoFlame(string fotometer, string dateTime, string version, string count)
+        private string GetFormatMeterInfoFrame(string fotometer, string dateTime, string version, string count)
         {
             return "METERFOUND#" + fotometer + " s:" + dateTime + " v:" + version + "#COUNT:" + count;
         }
@@ -906,12 +906,12 @@ namespace MeterReader.Telbetor
                 string[] headSplit = head.Split('_');
                 if (headSplit.Length > 5)
                 {
-                    string started_flame = headSplit[0];
-                    string started_flame1 = headSplit[1];
+                    string started_frame = headSplit[0];
+                    string started_frame1 = headSplit[1];
                     string buffer_size_H = headSplit[3];
                     string buffer_size_L = headSplit[4];
 
-                    if (started_flame.ToLower() == "aa" && started_flame1.ToLower() == "cc")
+                    if (started_frame.ToLower() == "aa" && started_frame1.ToLower() == "cc")
                     {
                         GetDataLoggerFrameSize(buffer_size_H, buffer_size_L);
 
