@@ -294,7 +294,7 @@ namespace MeterReader
         public bool IsMeterOnPort(string port)
         {
             Monitor.Enter(serialPort);
-            bool przekroczonyLimitCzasu = false;
+            bool portOpens = false;
             // The lock is released in finally, so an aborted probe or a throwing listener does not
             // leave the shared port locked.
             try
@@ -304,10 +304,10 @@ namespace MeterReader
                     // The event is raised before the port is tested, so listeners can show which
                     // port is being checked.
                     SearchComByEvent(port);
-                    if (serialPort == null) return przekroczonyLimitCzasu;
+                    if (serialPort == null) return portOpens;
                     if (port == null)
                     {
-                        return przekroczonyLimitCzasu;
+                        return portOpens;
                     }
 
                     // zamknij port po rozpoczęciu procesu wykrywania
@@ -326,18 +326,18 @@ namespace MeterReader
                         {
                             threadSerialPort.Close();
                             // True here means only that the port could be opened and closed.
-                            przekroczonyLimitCzasu = true;
+                            portOpens = true;
                         }
                     }
                     catch (Exception)
                     {
-                        przekroczonyLimitCzasu = false;
+                        portOpens = false;
 
                         threadSerialPort.Close();
-                        DisposeSearchThread(threadSerialPort);
+                        DisposeReadThread(threadSerialPort);
 
                         serialPort.Close();
-                        return przekroczonyLimitCzasu;
+                        return portOpens;
                     }
                 }
                 serialPort.Close();
@@ -346,7 +346,7 @@ namespace MeterReader
             {
                 Monitor.Exit(serialPort);
             }
-            return przekroczonyLimitCzasu;
+            return portOpens;
         }
 
         /// <summary>
@@ -386,12 +386,12 @@ namespace MeterReader
             {
                 if (!_AbortThread)
                 {
-                    // Reading starts only if the remembered port still opens. DisposeSearchThread
+                    // Reading starts only if the remembered port still opens. DisposeReadThread
                     // closes the shared port and stops any earlier read thread before a new one
                     // starts.
                     if (IsMeterOnPort(meterPort))
                     {
-                        DisposeSearchThread();
+                        DisposeReadThread();
                         ReadMesurePointDataStartThread();
                     }
                 }
@@ -847,22 +847,22 @@ namespace MeterReader
         {
             Monitor.Enter(SerialPortCom);
 
-            bool przekroczonyLimitCzasu = false;
+            bool foundMeter = false;
             odp = "";
             if (_AbortThread)
             {
                 Monitor.Exit(SerialPortCom);
-                return przekroczonyLimitCzasu;
+                return foundMeter;
             }
             if (SerialPortCom == null)
             {
               
-                return przekroczonyLimitCzasu;
+                return foundMeter;
             }
             if (meterPort == null || meterPort == "")
             {
                 Monitor.Exit(SerialPortCom);
-                return przekroczonyLimitCzasu;
+                return foundMeter;
             }
             string msg = "";
             if (!_AbortThread)
@@ -885,7 +885,7 @@ namespace MeterReader
                      SerialPortCom.Close();
 
                      Monitor.Exit(SerialPortCom);
-                    return przekroczonyLimitCzasu;
+                    return foundMeter;
                 }
             }
             if (!_AbortThread)
@@ -896,7 +896,7 @@ namespace MeterReader
                 msg = WaitForMessage(10000);
                 if (msg != null && msg != "" && !_AbortThread)
                 {
-                    przekroczonyLimitCzasu = true;
+                    foundMeter = true;
                     // The caller receives the formatted meter info, not the raw message.
                     odp = _meterInfo.GetFormatMeterInfo();
                 }
@@ -904,7 +904,7 @@ namespace MeterReader
 
 
             Monitor.Exit(SerialPortCom);
-            return przekroczonyLimitCzasu;
+            return foundMeter;
 
         }
 
@@ -952,7 +952,7 @@ namespace MeterReader
         #endregion
         private int GetNumberOfMeasurementsInMemory(string tekst)
         {
-            int _NumberOfMeasurementsInMemory = -1;
+            int numberOfMeasurements = -1;
             try
             {
                 // Example: "METERFOUND# s:... v:...#COUNT:12" splits on '#' into a third part
@@ -960,21 +960,21 @@ namespace MeterReader
                 // is -1.
                 string[] texts = tekst.Split('#');
                 string[] count = texts[2].Split(':');
-                if (Int32.TryParse(count[1], out _NumberOfMeasurementsInMemory))
+                if (Int32.TryParse(count[1], out numberOfMeasurements))
                 {
-                    NumberOfMeasurementsInMemory = _NumberOfMeasurementsInMemory;
+                    NumberOfMeasurementsInMemory = numberOfMeasurements;
                 }
                 else
                 {
-                    _NumberOfMeasurementsInMemory = -1;
+                    numberOfMeasurements = -1;
                 }
             }
             catch
             {
                 
-                _NumberOfMeasurementsInMemory = -1;
+                numberOfMeasurements = -1;
             }
-            return _NumberOfMeasurementsInMemory;
+            return numberOfMeasurements;
         }
 
         /// <summary>
@@ -1068,16 +1068,16 @@ namespace MeterReader
 
 
         /// <summary>
-        /// Zwalnia wątek procesu wyszukiwania.
+        /// Zwalnia wątek odczytu danych.
         /// </summary>
         public void Dispose()
         {
-            DisposeSearchThread();
+            DisposeReadThread();
         }
 
-        private void DisposeSearchThread()
+        private void DisposeReadThread()
         {
-            DisposeSearchThread(serialPort);
+            DisposeReadThread(serialPort);
         }
 
         /// <summary>
@@ -1085,7 +1085,7 @@ namespace MeterReader
         /// to null changes only the local parameter. The read thread is then aborted and joined,
         /// and any error is shown in a message box.
         /// </summary>
-        private void DisposeSearchThread(SerialPort port)
+        private void DisposeReadThread(SerialPort port)
         {
             try
             {
