@@ -123,7 +123,7 @@ namespace MeterReader
             }
 
 
-         private string SendCommandAndReadData(string command, int delay)
+         private string SendCommandAndReadData(string command, int timeToWait)
         {
             // jeśli był otwarty to go zamknij
             if (portCom.IsOpen)
@@ -145,9 +145,9 @@ namespace MeterReader
            
 
             // Jeśli pomiar to odczytaj nie czekając na kolejne dane
-            if (delay>=0)
+            if (timeToWait>=0)
             {
-                portCom.ReadTimeout = delay;
+                portCom.ReadTimeout = timeToWait;
 
                 StringBuilder sb = new StringBuilder();
                 int ret = 0;
@@ -568,8 +568,8 @@ namespace MeterReader
                ramka[ramka.Length - 2] != '#' ||
                ramka[ramka.Length - 1] != '#') return "";
 
-            short addr = Convert.ToInt16(ramka[2]);
-            switch (addr)
+            short frameNumber = Convert.ToInt16(ramka[2]);
+            switch (frameNumber)
             {
                 case 1: return "1";
                 case 2: return "2";
@@ -690,8 +690,8 @@ namespace MeterReader
                ramka[1] != '%' ||
                ramka[ramka.Length - 2] != '#' ||
                ramka[ramka.Length - 1] != '#') return null;
-            byte addr = Convert.ToByte(ramka[2]);
-            if (addr != 3) return null; // nie ramka 3 (nagłówek o mierniku)
+            byte frameNumber = Convert.ToByte(ramka[2]);
+            if (frameNumber != 3) return null; // nie ramka 3 (nagłówek o mierniku)
 
             List<string> result = new List<string>();
             byte typ = Convert.ToByte(ramka[10]);
