@@ -874,22 +874,22 @@ namespace MeterReader.Telbetor
 
             if (status.Level == TelbetorMeterStatusLevel.LEVEL0)
             {
-                result = (decimal)value / (decimal)10;
+                result = (decimal)value / 10;
             }
             else
             if (status.Level == TelbetorMeterStatusLevel.LEVEL1)
             {
-                result = (decimal)value / (decimal)10;
+                result = (decimal)value / 10;
             }
             else
             if (status.Level == TelbetorMeterStatusLevel.LEVEL2)
             {
-                result = (decimal)value;
+                result = value;
             }
             else
             if (status.Level == TelbetorMeterStatusLevel.LEVEL3)
             {
-                result = (decimal)value / (decimal)100;
+                result = (decimal)value / 100;
             }
 
             return result;
@@ -955,7 +955,7 @@ namespace MeterReader.Telbetor
 
         public Meter GetMeter()
         {
-            return (Meter)this;
+            return this;
         }
 
         public Image GetImage()
