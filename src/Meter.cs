@@ -356,8 +356,7 @@ namespace MeterReader
         /// <returns>Zawsze false, wynik jest zgłaszany zdarzeniem OnEndSearch</returns>
         public bool ManualSearch(string com)
         {
-            ParameterizedThreadStart ts = new ParameterizedThreadStart(ManualSearchThread);
-            SearchThread = new Thread(ts);
+            SearchThread = new Thread(ManualSearchThread);
             SearchThread.Name = "ManualSearchThread";
             SearchThread.Start(com);
             return false;
@@ -371,8 +370,7 @@ namespace MeterReader
         /// <returns>Zawsze false, wynik jest zgłaszany zdarzeniem OnEndSearch</returns>
         public bool WaitAutoSearch(string com)
         {
-            ParameterizedThreadStart ts = new ParameterizedThreadStart(WaitSearchThread);
-            SearchThread = new Thread(ts);
+            SearchThread = new Thread(WaitSearchThread);
             SearchThread.Start(com);
             return false;
         }
@@ -686,9 +684,7 @@ namespace MeterReader
             try
             {
                 // One hex byte becomes an int, so "FF" gives 255. Invalid text gives 0.
-                byte value = System.Convert.ToByte(byteValue, 16);
-                int readData = System.Convert.ToInt32(value);
-                return readData;
+                return System.Convert.ToByte(byteValue, 16);
             }
             catch (Exception)
             {
@@ -710,8 +706,7 @@ namespace MeterReader
                 int readDataLow = System.Convert.ToInt32(readByte);
                 // The bytes are combined in base 100, not shifted by 256. Example: "12" and "34"
                 // give 18*100 + 52 = 1852. A low byte of 100 or more overlaps the high part.
-                int readData = (readDataHigh * 100) + readDataLow;
-                return readData;
+                return (readDataHigh * 100) + readDataLow;
             }
             catch (Exception)
             {

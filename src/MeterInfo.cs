@@ -47,14 +47,11 @@ namespace MeterReader
         /// <returns>Komunikat</returns>
         public string GetFormatMeterInfo()
         {
-            string komunikat;
             // The pl-PL culture keeps the date text the same on every machine, day before month.
             // Example: "METERFOUND# s:05.03.2021 14:07:00 v:1.2#COUNT:12". The COUNT part is read
             // back in Meter by splitting on '#' and ':', so its layout must stay as it is.
-            komunikat = "METERFOUND# s:" + SoftwareCompilationDate.ToString(new CultureInfo("pl-PL")) +
+            return "METERFOUND# s:" + SoftwareCompilationDate.ToString(new CultureInfo("pl-PL")) +
                 " v:" + SoftwareVersion + "#COUNT:" + MeasurementCount;
-
-            return komunikat;
         }
 
 

@@ -369,8 +369,7 @@ namespace MeterReader
                     // The two bytes at offset 14 are read as a little-endian 16-bit count and
                     // divided by 64, so 0x0400 (1024) gives 16 measurements; ParseMeterInfo
                     // derives the same count the same way.
-                    int numOfMts = ParseWORD(odp.Substring(14, 2)) / 64;
-                    numberOfMeasurements = numOfMts;
+                    numberOfMeasurements = ParseWORD(odp.Substring(14, 2)) / 64;
 
               
                     
@@ -589,8 +588,7 @@ namespace MeterReader
                 byte[] b = new byte[2];
                 b[0] = Convert.ToByte(bajty[0]);
                 b[1] = Convert.ToByte(bajty[1]);
-                int result = BitConverter.ToInt16(b, 0);
-                return result;
+                return BitConverter.ToInt16(b, 0);
             }
             catch
             {
@@ -608,8 +606,7 @@ namespace MeterReader
                 b[1] = Convert.ToByte(bajty[1]);
                 b[2] = Convert.ToByte(bajty[2]);
                 b[3] = Convert.ToByte(bajty[3]);
-                int result = BitConverter.ToInt32(b, 0);
-                return result;
+                return BitConverter.ToInt32(b, 0);
             }
             catch
             {
@@ -627,8 +624,7 @@ namespace MeterReader
                 b[1] = Convert.ToByte(bajty[1]);
                 b[2] = Convert.ToByte(bajty[2]);
                 b[3] = Convert.ToByte(bajty[3]);
-                float result = BitConverter.ToSingle(b, 0);
-                return result;
+                return BitConverter.ToSingle(b, 0);
             }
             catch
             {
@@ -657,8 +653,7 @@ namespace MeterReader
                 case 23: result += "G.S-100"; break;
                 default: result += ""; break;
             }
-            byte b = 0;
-            b = Convert.ToByte(bajtyINFO[4]);
+            byte b = Convert.ToByte(bajtyINFO[4]);
             // The upper nibble of the fifth byte holds the luminance angle code; for 0x25 the
             // nibble is 2, giving "Lum.3°".
             b &= Convert.ToByte("11110000", 2);
@@ -731,8 +726,7 @@ namespace MeterReader
             {
                 b[i] = Convert.ToByte(comment[i]);
             }
-            string result = Encoding.GetEncoding(1250).GetString(b);
-            return result;
+            return Encoding.GetEncoding(1250).GetString(b);
         }
 
         /// <summary>
@@ -746,23 +740,20 @@ namespace MeterReader
               byte znak1 = Convert.ToByte(znak);
             znak1 &= Convert.ToByte("11110000", 2);
             znak1 = (byte)(znak1 >> 4);
-            string result = znak1.ToString()   +znak2.ToString();
-            return result;
+            return znak1.ToString() + znak2.ToString();
         }
 
         private string ParseDate(string bajtyINFO)
         {
             if (bajtyINFO.Length != 21) return "";
             // Date fields are stored in reverse order, with the byte at 20 printed first.
-            string result = "" + ParseDateTime(bajtyINFO[20]) + ":" + ParseDateTime(bajtyINFO[19]) + ":" + ParseDateTime(bajtyINFO[18]);
-            return result;
+            return ParseDateTime(bajtyINFO[20]) + ":" + ParseDateTime(bajtyINFO[19]) + ":" + ParseDateTime(bajtyINFO[18]);
         }
 
         private string ParseTime(string bajtyINFO)
         {
             if (bajtyINFO.Length != 21) return "";
-            string result = "" + ParseDateTime(bajtyINFO[17]) + ":" + ParseDateTime(bajtyINFO[16]) + ":" + ParseDateTime(bajtyINFO[15]);
-            return result;
+            return ParseDateTime(bajtyINFO[17]) + ":" + ParseDateTime(bajtyINFO[16]) + ":" + ParseDateTime(bajtyINFO[15]);
         }
 
         private string ParseOFL(char p)

@@ -474,8 +474,7 @@ namespace MeterReader.Telbetor
             string s = datas[dataStartIndex + 5];
             string ms = datas[dataStartIndex + 6];
 
-            DateTime dt = GetFormatDateTime(YYYY, DD, h, mn, s, ms);
-            return dt;
+            return GetFormatDateTime(YYYY, DD, h, mn, s, ms);
         }
 
         private TelbetorMeasurement GetDataLoggerOneData(int i, string[] datas, DateTime dt, int counter, int offset)
@@ -532,9 +531,7 @@ namespace MeterReader.Telbetor
         {
             try
             {
-                string fullData = frameData;
-
-                string[] ss = fullData.Split('_');
+                string[] ss = frameData.Split('_');
                 // Frames shorter than about 1351 tokens are treated as incomplete and yield no
                 // records. The status event is still raised.
                 if (ss.Length > 1350)
@@ -682,9 +679,7 @@ namespace MeterReader.Telbetor
         {
             try
             {
-                string fullData = frameData;
-
-                string[] ss = fullData.Split('_');
+                string[] ss = frameData.Split('_');
                 if (ss.Length > 19)
                 {
                     string YYYY = ss[3];
@@ -962,8 +957,7 @@ namespace MeterReader.Telbetor
         {
            // The embedded resource name is built from the lowercased meter name, so the .png
            // resource must follow that name.
-           Image im = GetBitmapFromAssemby("MeterReader.Telbetor." + this._meterName.ToLower() + ".png");
-           return im;
+           return GetBitmapFromAssemby("MeterReader.Telbetor." + this._meterName.ToLower() + ".png");
         }
     }
 }

@@ -273,8 +273,7 @@ namespace MeterReader.Zendevia
                                 // starts at 2, the main result is the float at 23–26, the flag
                                 // char is at 28 and the comment covers 45–60.
                                 Dictionary<string, string> daneEwidencyjne = new Dictionary<string, string>();
-                                string wartosc = "";
-                                wartosc = ParsujOFL(ramka1[28]);
+                                string wartosc = ParsujOFL(ramka1[28]);
                                 daneEwidencyjne.Add("OFL", wartosc);
 
 
@@ -648,8 +647,7 @@ namespace MeterReader.Zendevia
                 byte[] dane = new byte[2];
                 dane[0] = Convert.ToByte(bajty[0]);
                 dane[1] = Convert.ToByte(bajty[1]);
-                int wynik = BitConverter.ToInt16(dane, 0);
-                return wynik;
+                return BitConverter.ToInt16(dane, 0);
             }
             catch
             {
@@ -674,8 +672,7 @@ namespace MeterReader.Zendevia
                 dane[1] = Convert.ToByte(bajty[1]);
                 dane[2] = Convert.ToByte(bajty[2]);
                 dane[3] = Convert.ToByte(bajty[3]);
-                int wynik = BitConverter.ToInt32(dane, 0);
-                return wynik;
+                return BitConverter.ToInt32(dane, 0);
             }
             catch
             {
@@ -701,8 +698,7 @@ namespace MeterReader.Zendevia
                 dane[1] = Convert.ToByte(bajty[1]);
                 dane[2] = Convert.ToByte(bajty[2]);
                 dane[3] = Convert.ToByte(bajty[3]);
-                float wynik = BitConverter.ToSingle(dane, 0);
-                return wynik;
+                return BitConverter.ToSingle(dane, 0);
             }
             catch
             {
@@ -868,8 +864,7 @@ namespace MeterReader.Zendevia
             {
                 dane[i] = Convert.ToByte(komentarz[i]);
             }
-            string s = Encoding.GetEncoding(1250).GetString(dane);
-            return s;
+            return Encoding.GetEncoding(1250).GetString(dane);
         }
 
         /// <summary>
@@ -964,8 +959,7 @@ namespace MeterReader.Zendevia
         /// </summary>
         public Image GetImage()
         {
-            var img = GetBitmapFromAssemby("MeterReader.Zendevia." + _meterName.ToLower() + ".png");
-            return img;
+            return GetBitmapFromAssemby("MeterReader.Zendevia." + _meterName.ToLower() + ".png");
         }
     }
 }
