@@ -701,7 +701,7 @@ namespace MeterReader.Telbetor
 
                     DateTime dt = GetFormatDateTime(YYYY, DD, h, mn, s, ms);
                     int sequenseToday = GetInteger(counter_H, counter_L);
-                    int danepomiaruleviteral = GetInteger(val_data_H, val_data_L);
+                    int val = GetInteger(val_data_H, val_data_L);
 
                     TelbetorMeterStatus status = GetStatus(status_S);
                     TelbetorMeterStatus1 status1 = GetStatus1(status_S1);
