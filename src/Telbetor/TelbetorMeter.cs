@@ -315,16 +315,9 @@ namespace MeterReader.Telbetor
 
                 if (SerialPortCom.IsOpen) SerialPortCom.Close();
 
-                try
-                {
-                    // If opening fails, the error goes on to the catch below, which reports Error
-                    // and releases the lock once.
-                    if (SerialPortCom.IsOpen == false) SerialPortCom.Open();
-                }
-                catch
-                {
-                    throw;
-                }
+                // If opening fails, the error goes on to the catch below, which reports Error and
+                // releases the lock once.
+                if (SerialPortCom.IsOpen == false) SerialPortCom.Open();
 
                 SetStatusByEvent("PREPARING");
 
